@@ -912,7 +912,7 @@ public class LevelManager : MonoBehaviour
 
         yield return new WaitForSeconds(1.7f);
 
-        if (GameController.record != GameController.NewRecord.None)
+        if (GameController.record != GameController.NewRecord.No)
         {
             uiAnim.Play("GameOverNewRecord");
             gameOverScreen.Find("NewScoreRecord").Find("NewScoreRecordValue").GetComponent<Text>().text = score.ToString();

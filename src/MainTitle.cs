@@ -70,7 +70,7 @@ public class MainTitle : MonoBehaviour
 
                     if (!success)
                     {
-                        // Once set, Start skips sign-in on this run.
+                        // Kept in PlayerPrefs, so Start skips sign-in on later runs too.
                         GameController.PlayGamesConnectionRefused = true;
                         FirstMainTitle();
                     }
@@ -91,7 +91,7 @@ public class MainTitle : MonoBehaviour
                         {
                             // Reports the local record only when the signed-in account matches the
                             // stored one.
-                            Social.ReportScore(GameController.ScoreRecord, GPGSIds.leaderboard_infinite_mode_rankings, null); ;
+                            Social.ReportScore(GameController.GetScoreRecord(), GPGSIds.leaderboard_infinite_mode_rankings, null); ;
                             FirstMainTitle();
                         }
                         else
@@ -106,9 +106,9 @@ public class MainTitle : MonoBehaviour
                                     if ((data.Status == GooglePlayGames.BasicApi.ResponseStatus.Success) || (data.Status == GooglePlayGames.BasicApi.ResponseStatus.SuccessWithStale))
                                     {
                                         // The leaderboard value is cast to int.
-                                        GameController.GScoreRecord = (int)data.PlayerScore.value;
+                                        GameController.SetScoreRecord((int)data.PlayerScore.value);
                                         GameController.record = GameController.NewRecord.No;
-                                        normalRecord.text = string.Format("<size=24>record</size>\n{0:0000000}", GameController.GScoreRecord);
+                                        normalRecord.text = string.Format("<size=24>record</size>\n{0:0000000}", GameController.GetScoreRecord());
                                     }
 
                                     // Runs whether or not the load succeeded, so the title
