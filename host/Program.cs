@@ -120,6 +120,7 @@ public static partial class Host
                 }
             Console.WriteLine("board (# obstacle, T tree, E exit, S saw, B bot):");
             foreach (char[] row in board.Reverse()) Console.WriteLine("  " + new string(row));
+            Console.WriteLine("obstacle art: " + Find<SpriteRenderer>(shown)?.sprite?.name);
         }
         foreach (GameObject o in shown)
         {

@@ -22,14 +22,22 @@ public class GameController : MonoBehaviour
 
     void Awake()
     {
-        // Every visit to the Main scene makes a new one; only the first stays
+        KeepFirst(ref instance, this);
+    }
+
+    /// <summary>
+    /// Every visit to the Main scene makes a new persistent object; only the first stays.
+    /// </summary>
+    public static bool KeepFirst<T>(ref T instance, T candidate) where T : MonoBehaviour
+    {
         if (instance)
         {
-            Destroy(gameObject);
-            return;
+            Destroy(candidate.gameObject);
+            return false;
         }
-        instance = this;
-        DontDestroyOnLoad(gameObject);
+        instance = candidate;
+        DontDestroyOnLoad(candidate.gameObject);
+        return true;
     }
 
     public static void LoadScene(Scenes scene)

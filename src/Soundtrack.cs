@@ -14,14 +14,7 @@ public class Soundtrack : MonoBehaviour
 
     void Awake()
     {
-        // Every visit to the Main scene makes a new one; only the first stays
-        if (instance)
-        {
-            Destroy(gameObject);
-            return;
-        }
-        instance = this;
-        DontDestroyOnLoad(gameObject);
+        if (!GameController.KeepFirst(ref instance, this)) return;
         source = GetComponent<AudioSource>();
         source.clip = clips[0];
     }

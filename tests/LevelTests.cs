@@ -66,7 +66,7 @@ public class LevelTests : Play
         Assert.Equal(clock, Text("TimeText"));
         Assert.Equal(saws, Tagged("Saw").Length);
         Assert.False(Named("Map").activeInHierarchy);
-        Assert.Equal(new[] { (9, 7), (9, 8), (4, 7) }.Length, new[] { (9, 7), (9, 8), (4, 7) }.Except(Tagged("Obstacle").Select(Cell)).Count());
+        Assert.DoesNotContain(Tagged("Obstacle"), o => new[] { (9, 7), (9, 8), (4, 7) }.Contains(Cell(o)));
     }
 
     [Fact]

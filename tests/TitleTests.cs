@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
@@ -27,20 +28,29 @@ public class TitleTests : Play
         Assert.Equal(("Music0", 1f, true), (Music.clip.name, Music.volume, Music.isPlaying));
     }
 
+    /// <summary>Runs the host as a player starts it, in this test's working folder.</summary>
+    static string StartHost(string commands)
+    {
+        ProcessStartInfo start = new ProcessStartInfo("dotnet", typeof(Host).Assembly.Location) { RedirectStandardInput = true, RedirectStandardOutput = true };
+        using (Process host = Process.Start(start))
+        {
+            host.StandardInput.Write(commands);
+            host.StandardInput.Close();
+            return host.StandardOutput.ReadToEnd();
+        }
+    }
+
     [Fact]
     public void RefusedSignInStartsTheTitleAndIsNotAskedAgainOnTheNextRun()
     {
-        Title();
-        Assert.True(GameController.PlayGamesConnectionRefused);
-        Assert.Equal("MainTitle", Animation("UI"));
-        Assert.True(Music.isPlaying);
+        string first = StartHost("wait 2.2\nshow\n");
+        Assert.Contains("[play games] sign-in refused", first);
+        Assert.Contains("UI animation: MainTitle", first);
+        Assert.Contains("music: Music0, volume 1.00, playing", first);
 
-        NewRun();
-        output.GetStringBuilder().Clear();
-        Load("Main");
-        Run("wait 0");
-        Assert.Equal("MainTitle", Animation("UI"));
-        Assert.DoesNotContain("sign-in", output.ToString());
+        string next = StartHost("wait 0.1\nshow\n");
+        Assert.DoesNotContain("sign-in", next);
+        Assert.Contains("UI animation: MainTitle", next);
     }
 
     [Fact]
