@@ -67,15 +67,14 @@ namespace UnityEngine
         public string text = "";
     }
 
-    /// <summary>A box of the given size around its object's position.</summary>
+    /// <summary>A box of one cell around its object's position.</summary>
     public class Collider2D : Behaviour
     {
-        public Vector2 size = new Vector2(1f, 1f);
-
-        internal bool Touches(Vector2 center, Vector2 extent)
+        /// <summary>Whether a box of the given width around center overlaps this one.</summary>
+        internal bool Touches(Vector2 center, float width)
         {
             Vector2 position = transform.position;
-            return Mathf.Abs(center.x - position.x) * 2f < size.x + extent.x && Mathf.Abs(center.y - position.y) * 2f < size.y + extent.y;
+            return Mathf.Abs(center.x - position.x) * 2f < 1f + width && Mathf.Abs(center.y - position.y) * 2f < 1f + width;
         }
     }
 
@@ -83,7 +82,7 @@ namespace UnityEngine
     {
         public static Collider2D OverlapPoint(Vector2 point, int layerMask)
         {
-            return Engine.Colliders().FirstOrDefault(c => (layerMask & 1 << c.gameObject.layer) != 0 && c.Touches(point, new Vector2(0f, 0f)));
+            return Engine.Colliders().FirstOrDefault(c => (layerMask & 1 << c.gameObject.layer) != 0 && c.Touches(point, 0f));
         }
     }
 
