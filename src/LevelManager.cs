@@ -866,8 +866,8 @@ public class LevelManager : MonoBehaviour
             victoryScreen.Find("VictoryMultiplication").Find("VictoryMultiplicationResult").GetComponent<Text>().text = string.Format("{0}", levelScore);
 
             // Set the score
-            victoryScreen.Find("VictoryTotalScore").GetComponent<Text>().text = string.Format("{0:0000000}", score);
             score += levelScore;
+            victoryScreen.Find("VictoryTotalScore").GetComponent<Text>().text = string.Format("{0:0000000}", score);
 
             // Check if there was a new record
             if (score > GameController.GetScoreRecord()) GameController.SetScoreRecord(score);

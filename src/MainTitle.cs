@@ -103,7 +103,7 @@ public class MainTitle : MonoBehaviour
                                 (data =>
                                 {
                                     // Stale cached data is accepted as well as fresh data.
-                                    if ((data.Status == GooglePlayGames.BasicApi.ResponseStatus.Success) || (data.Status == GooglePlayGames.BasicApi.ResponseStatus.SuccessWithStale))
+                                    if (((data.Status == GooglePlayGames.BasicApi.ResponseStatus.Success) || (data.Status == GooglePlayGames.BasicApi.ResponseStatus.SuccessWithStale)) && data.PlayerScore != null)
                                     {
                                         // The leaderboard value is cast to int.
                                         GameController.SetScoreRecord((int)data.PlayerScore.value);

@@ -136,6 +136,7 @@ public class LevelTests : Play
         Assert.Equal("= 3000", Text("VictoryTreesResult"));
         Assert.Equal("10 x 3000 =", Text("X"));
         Assert.Equal("30000", Text("VictoryMultiplicationResult"));
+        Assert.Equal("0030000", Text("VictoryTotalScore"));
         Assert.Equal(30000, GameController.GetScoreRecord());
         Assert.Equal(GameController.NewRecord.ScoreAndLevel, GameController.record);
         Assert.Contains("achievement ACHIEVEMENT_CONCLUDE_3_LEVELS_ID", output.ToString());

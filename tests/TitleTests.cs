@@ -67,6 +67,7 @@ public class TitleTests : Play
     [Theory]
     [InlineData("bob\tLEADERBOARD_ID\t9000", 9000)]
     [InlineData("", 500)]
+    [InlineData("ana\tLEADERBOARD_ID\t700", 500)]
     public void OtherAccountTakesItsLeaderboardScoreAsTheRecord(string scores, int record)
     {
         PlayerPrefs.SetString("GPGSUID", "ana");

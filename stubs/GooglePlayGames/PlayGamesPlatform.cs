@@ -49,13 +49,16 @@ namespace GooglePlayGames
             callback?.Invoke(true);
         }
 
-        /// <summary>Answers with the account's score on the board; no score, no success.</summary>
+        /// <summary>
+        /// Answers with the account's score on the board; a board with no scores does not load, and
+        /// one without the account's score loads with no player score.
+        /// </summary>
         public void LoadScores(string board, LeaderboardStart start, int rowCount, LeaderboardCollection collection, LeaderboardTimeSpan timeSpan, Action<LeaderboardScoreData> callback)
         {
             long? best = Best(board);
             callback(new LeaderboardScoreData
             {
-                Status = best.HasValue ? ResponseStatus.Success : ResponseStatus.InternalError,
+                Status = Rows().Any(r => r[1] == board) ? ResponseStatus.Success : ResponseStatus.InternalError,
                 PlayerScore = best.HasValue ? new Score { value = best.Value } : null
             });
         }
