@@ -304,10 +304,9 @@ public class LevelManager : MonoBehaviour
         {
             case 1:
                 // In the 6-argument PlaceSaw calls the arguments are row, column, behaviour, x
-                // direction and y direction. rows (10) is used in places as a plain column or
-                // behaviour number.
+                // direction and y direction.
                 PlaceSaw(saw, 6, 6, 3, 1, 0);
-                PlaceSaw(saw, 4, rows, 3, -1, 0);
+                PlaceSaw(saw, 4, 10, 3, -1, 0);
                 PlaceSaw(saw, 8, 14, 1, 1, 0);
                 PlaceSaw(saw, 2, 3, 1, -1, 0);
                 PlaceSawsRandomly(2, 1);
@@ -337,8 +336,8 @@ public class LevelManager : MonoBehaviour
                 // Top
                 PlaceSaw(saw, 5, 5, 2, 0, 1);
                 PlaceSaw(saw, 4, 5, 2, 0, -1);
-                PlaceSaw(saw, 5, rows, 2, 0, 1);
-                PlaceSaw(saw, 4, rows, 2, 0, -1);
+                PlaceSaw(saw, 5, 10, 2, 0, 1);
+                PlaceSaw(saw, 4, 10, 2, 0, -1);
 
                 // Diamond
                 PlaceSaw(saw, 6, 6, 0, -1, 1);
@@ -363,7 +362,7 @@ public class LevelManager : MonoBehaviour
                 PlaceSaw(saw, 1, 4, 0, 1, 1);
                 PlaceSaw(saw, 0, 5, 0, 1, 1);
 
-                PlaceSaw(saw, 9, rows, 5, 1, 1);
+                PlaceSaw(saw, 9, 10, 5, 1, 1);
                 PlaceSaw(saw, 8, 11, 5, 1, 1);
                 PlaceSaw(saw, 7, 12, 5, 1, 1);
 
@@ -428,7 +427,7 @@ public class LevelManager : MonoBehaviour
                 PlaceSaw(saw, 2, 14, 3, 1, 0);
                 PlaceSaw(saw, 4, 14, 3, -1, 0);
                 PlaceSaw(saw, 6, 12, 3, -1, 0);
-                PlaceSaw(saw, 8, rows, 3, -1, 0);
+                PlaceSaw(saw, 8, 10, 3, -1, 0);
                 break;
             case 16:
                 PlaceSaw(saw, 0, 0, 5, 1, 1);
@@ -453,12 +452,12 @@ public class LevelManager : MonoBehaviour
                 PlaceSaw(saw, 6, 9, 9, 1, 0);
                 PlaceSaw(saw, 9, 12, 9, 1, 0);
 
-                PlaceSaw(saw, 3, 15, rows, 0, -1);
-                PlaceSaw(saw, 0, 12, rows, 0, 1);
-                PlaceSaw(saw, 3, 9, rows, 0, 1);
-                PlaceSaw(saw, 6, 6, rows, 0, 1);
-                PlaceSaw(saw, 9, 3, rows, 0, 1);
-                PlaceSaw(saw, 6, 0, rows, 0, -1);
+                PlaceSaw(saw, 3, 15, 10, 0, -1);
+                PlaceSaw(saw, 0, 12, 10, 0, 1);
+                PlaceSaw(saw, 3, 9, 10, 0, 1);
+                PlaceSaw(saw, 6, 6, 10, 0, 1);
+                PlaceSaw(saw, 9, 3, 10, 0, 1);
+                PlaceSaw(saw, 6, 0, 10, 0, -1);
                 break;
             case 18:
                 PlaceSaw(saw, 9, 0, 5, -1, -1);
@@ -466,7 +465,7 @@ public class LevelManager : MonoBehaviour
                 PlaceSaw(saw, 5, 4, 5, -1, -1);
                 PlaceSaw(saw, 3, 6, 5, -1, -1);
                 PlaceSaw(saw, 1, 8, 5, -1, -1);
-                PlaceSaw(saw, 1, rows, 5, -1, 1);
+                PlaceSaw(saw, 1, 10, 5, -1, 1);
                 PlaceSaw(saw, 3, 12, 5, -1, 1);
                 PlaceSaw(saw, 5, 14, 5, -1, 1);
                 PlaceSaw(saw, 7, 14, 5, 1, 1);
@@ -486,7 +485,7 @@ public class LevelManager : MonoBehaviour
                 PlaceSaw(saw, 6, 5, 4, 0, -1);
                 PlaceSaw(saw, 4, 7, 4, 0, -1);
                 PlaceSaw(saw, 4, 8, 4, 0, -1);
-                PlaceSaw(saw, 6, rows, 4, 0, -1);
+                PlaceSaw(saw, 6, 10, 4, 0, -1);
                 PlaceSaw(saw, 6, 11, 4, 0, -1);
                 PlaceSaw(saw, 8, 13, 4, 0, -1);
                 PlaceSaw(saw, 8, 14, 4, 0, -1);
