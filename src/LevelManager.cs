@@ -91,7 +91,7 @@ public class LevelManager : MonoBehaviour
         Color levelColor;
         // Each colour covers three story levels: levels 1 to 3 use index 0 and levels 4 to 6 use
         // index 1. levelColors therefore needs at least ceil(level / 3) entries.
-        if (normalMode) levelColor = levelColors[Mathf.CeilToInt((float)level / 3f) - 1];
+        if (normalMode) levelColor = levelColors[Mathf.CeilToInt(level / 3f) - 1];
         else levelColor = levelColors[Random.Range(0, levelColors.Length)];
         background.material.color = levelColor;
         Camera.main.backgroundColor = levelColor * new Color(0.66f, 0.72f, 0.66f);
@@ -242,7 +242,7 @@ public class LevelManager : MonoBehaviour
         Text time = GameObject.Find("TimeText").GetComponent<Text>();
         // The time limit grows with the logarithm of the level. Level 1 gets 7 + 0 = 7 s, and
         // level 2 gets 7 + ceil(2.02) = 10 s.
-        int seconds = 7 + Mathf.CeilToInt(Mathf.Log((float)level, 1.41f));
+        int seconds = 7 + Mathf.CeilToInt(Mathf.Log(level, 1.41f));
         time.text = FormatedSeconds(seconds);
 
         yield return new WaitForSeconds(2f);
@@ -516,7 +516,7 @@ public class LevelManager : MonoBehaviour
     {
         // The saw count grows with the logarithm base 1.6 of the level. Level 1 gets 2 saws, and
         // level 10 gets 2 + ceil(4.9) = 7. level % 4 picks the behaviour.
-        int scale = Mathf.CeilToInt(Mathf.Log((float)level, 1.6f));
+        int scale = Mathf.CeilToInt(Mathf.Log(level, 1.6f));
         int qtdMod = level % 4;
         int behaviorMod;
         int qtd = 2 + scale;

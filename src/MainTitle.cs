@@ -91,7 +91,7 @@ public class MainTitle : MonoBehaviour
                         {
                             // Reports the local record only when the signed-in account matches the
                             // stored one.
-                            Social.ReportScore(GameController.GetScoreRecord(), GPGSIds.leaderboard_infinite_mode_rankings, null); ;
+                            Social.ReportScore(GameController.GetScoreRecord(), GPGSIds.leaderboard_infinite_mode_rankings, null);
                             FirstMainTitle();
                         }
                         else

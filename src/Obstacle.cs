@@ -12,7 +12,7 @@ public class Obstacle : MonoBehaviour
     public static void UpdateSectionNumber()
     {
         // Three story levels a section, as with the level colours: levels 1 to 3 are section 0
-        section = Mathf.CeilToInt((float)LevelManager.level / 3f) - 1;
+        section = Mathf.CeilToInt(LevelManager.level / 3f) - 1;
     }
 
     void Start()
