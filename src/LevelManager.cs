@@ -518,7 +518,6 @@ public class LevelManager : MonoBehaviour
         // level 10 gets 2 + ceil(4.9) = 7. level % 4 picks the behaviour.
         int scale = Mathf.CeilToInt(Mathf.Log(level, 1.6f));
         int qtdMod = level % 4;
-        int behaviorMod;
         int qtd = 2 + scale;
         switch (qtdMod)
         {
@@ -526,16 +525,13 @@ public class LevelManager : MonoBehaviour
                 PlaceSawsRandomly(qtd);
                 break;
             case 1:
-                behaviorMod = 3;
-                PlaceSawsRandomly(qtd, behaviorMod);
+                PlaceSawsRandomly(qtd, 3);
                 break;
             case 2:
-                behaviorMod = 4;
-                PlaceSawsRandomly(qtd, behaviorMod);
+                PlaceSawsRandomly(qtd, 4);
                 break;
             case 3:
-                behaviorMod = 0;
-                PlaceSawsRandomly(qtd, behaviorMod);
+                PlaceSawsRandomly(qtd, 0);
                 break;
             default:
                 PlaceSawsRandomly(qtd);
