@@ -663,7 +663,7 @@ public class LevelManager : MonoBehaviour
                 if (Vector2.Distance(new Vector2(c, r), botPos) > 3)
                 {
                     // A negative behaviour means a random behaviour chosen for the current level.
-                    PlaceSaw(saw, r, c, behavior < 0 ? SetSawBehaviorForLevel() : behavior);
+                    PlaceSaw(saw, r, c, behavior < 0 ? RandomSawBehaviorForLevel() : behavior);
                     break;
                 }
             }
@@ -674,7 +674,7 @@ public class LevelManager : MonoBehaviour
         PlaceSawsRandomly(qtd, -1);
     }
 
-    int SetSawBehaviorForLevel()
+    int RandomSawBehaviorForLevel()
     {
         if (normalMode)
         {
