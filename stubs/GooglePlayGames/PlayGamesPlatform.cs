@@ -38,8 +38,9 @@ namespace GooglePlayGames
         public void ReportScore(long score, string board, Action<bool> callback)
         {
             Console.WriteLine("[play games] score " + score + " reported to " + board);
-            if (score > (Best(board) ?? -1))
-                File.WriteAllLines(file, Rows().Where(r => r[0] != user || r[1] != board).Select(r => string.Join("\t", r)).Append(user + "\t" + board + "\t" + score));
+            string[][] rows = Rows();
+            if (score > (Best(rows, board) ?? -1))
+                File.WriteAllLines(file, rows.Where(r => r[0] != user || r[1] != board).Select(r => string.Join("\t", r)).Append(user + "\t" + board + "\t" + score));
             callback?.Invoke(true);
         }
 
@@ -55,17 +56,18 @@ namespace GooglePlayGames
         /// </summary>
         public void LoadScores(string board, LeaderboardStart start, int rowCount, LeaderboardCollection collection, LeaderboardTimeSpan timeSpan, Action<LeaderboardScoreData> callback)
         {
-            long? best = Best(board);
+            string[][] rows = Rows();
+            long? best = Best(rows, board);
             callback(new LeaderboardScoreData
             {
-                Status = Rows().Any(r => r[1] == board) ? ResponseStatus.Success : ResponseStatus.InternalError,
+                Status = rows.Any(r => r[1] == board) ? ResponseStatus.Success : ResponseStatus.InternalError,
                 PlayerScore = best.HasValue ? new Score { value = best.Value } : null
             });
         }
 
         string[][] Rows() { return File.Exists(file) ? File.ReadAllLines(file).Select(l => l.Split('\t')).Where(r => r.Length == 3).ToArray() : new string[0][]; }
 
-        long? Best(string board) { return Rows().Where(r => r[0] == user && r[1] == board).Select(r => (long?)long.Parse(r[2])).FirstOrDefault(); }
+        long? Best(string[][] rows, string board) { return rows.Where(r => r[0] == user && r[1] == board).Select(r => (long?)long.Parse(r[2])).FirstOrDefault(); }
 
         class Score : IScore
         {
